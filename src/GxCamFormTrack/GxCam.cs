@@ -150,7 +150,7 @@ namespace GxCam
                 string ExpectedGrayValue = GxCam.ReadSetting("ExpectedGrayValue");
                 if (!int.TryParse(ExpectedGrayValue, out m_ExpectedGrayValue))
                 {
-                    m_ExpectedGrayValue = (int)m_objIGXFeatureControl.GetFloatFeature("ExpectedGrayValue").GetValue();
+                    m_ExpectedGrayValue = (int)m_objIGXFeatureControl.GetIntFeature("ExpectedGrayValue").GetValue();
                 }
                 m_objIGXFeatureControl.GetIntFeature("ExpectedGrayValue").SetValue(m_ExpectedGrayValue);
 
