@@ -348,7 +348,7 @@ namespace GxCam
             m_objIGXFactory.UpdateDeviceList(200, listGXDeviceInfo);
 
             // 相机不存在
-            if (listGXDeviceInfo.Count <= 0)
+            if (listGXDeviceInfo.Count <= CameraSelect)
             {
                 Console.WriteLine("No devices found!");
                 isdeviceexsit = false;
@@ -356,7 +356,7 @@ namespace GxCam
             }
 
             // 打开设备
-            m_objIGXDevice = m_objIGXFactory.OpenDeviceBySN(listGXDeviceInfo[0].GetSN(), GX_ACCESS_MODE.GX_ACCESS_EXCLUSIVE);
+            m_objIGXDevice = m_objIGXFactory.OpenDeviceBySN(listGXDeviceInfo[CameraSelect].GetSN(), GX_ACCESS_MODE.GX_ACCESS_EXCLUSIVE);
             m_objIGXFeatureControl = m_objIGXDevice.GetRemoteFeatureControl();
 
             // 开启流通道
