@@ -602,11 +602,7 @@ namespace GxCam
         {
             try
             {
-                string result = ConfigurationManager.AppSettings[key];
-                if (result == null)
-                    result = null;
-
-                return result;
+                return ConfigurationManager.AppSettings[key];
             }
             catch (ConfigurationErrorsException)
             {
