@@ -52,8 +52,6 @@ namespace GxCam
 
         public int initGxCam()
         {
-            int ret = 0;
-
             // 设置固定采集模式连续采集
             if (m_objIGXFeatureControl != null)
             {
@@ -184,7 +182,7 @@ namespace GxCam
                 m_objIGXFeatureControl.GetFloatFeature("AcquisitionFrameRate").SetValue(30);
             }
 
-            return ret;
+            return 0;
         }
         public void setBlanceWhiteAuto(int index)
         {
